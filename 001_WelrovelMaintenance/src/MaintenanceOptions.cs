@@ -1,0 +1,8 @@
+namespace Welrovel.Maintenance;
+
+internal sealed class MaintenanceOptions
+{
+    public string? InstallDirectory { get; init; }
+
+    public bool RemoveAppData { get; init; }
+}

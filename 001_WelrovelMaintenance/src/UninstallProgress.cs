@@ -1,0 +1,3 @@
+namespace Welrovel.Maintenance;
+
+internal sealed record UninstallProgress(string Message, int Percent);
