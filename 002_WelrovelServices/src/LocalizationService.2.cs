@@ -2233,7 +2233,7 @@ public sealed partial class LocalizationService
         ["UplinkBindingDegradedMessage"] = "内核未能将连接绑定到网络适配器，部分流量正走更慢且不太可靠的路径。请重新连接以恢复快速路径。",
         ["KillSwitchBlockingMessage"] = "“始终”模式在 VPN 未连接时不放行任何流量。切换到“自动”：您主动关闭 VPN 时网络仍可使用，而重连期间的空窗依然受保护。",
         ["KillSwitchBlockingSwitchToAuto"] = "切换到“自动”",
-        ["SubscriptionWarningDisableKillSwitchAction"] = "关闭网络熊断开开关",
+        ["SubscriptionWarningDisableKillSwitchAction"] = "关闭网络熔断开关",
         ["DialogCancel"] = "取消",
         ["SecurityPairingEnterCodeDescription"] = "输入要添加的设备上显示的 6 位代码。",
         ["SecurityPairingCodeLabel"] = "设备代码",
